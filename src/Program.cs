@@ -1,6 +1,7 @@
 using Garretor.Comm.SYSMACGateway.EmMemoryProxyLib;
 using System;
 using System.Diagnostics;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Garretor.Comm.SYSMACGateway.Agent
@@ -59,7 +60,10 @@ namespace Garretor.Comm.SYSMACGateway.Agent
                 Debug.WriteLine($"Garretor.Comm.SYSMACGateway.Agent WaitForExit{pid}");
                 // Blocks the main thread for the parent's lifetime; returning earlier would end
                 // the agent and its proxy server.
-                process.WaitForExit();      //主进程关闭，自动结束
+                while (!process.HasExited)
+                {
+                    Thread.Sleep(500);      //主进程关闭，自动结束
+                }
             }
             catch (Exception eapp)
             {
